@@ -19,7 +19,7 @@ namespace DoubleBeds.Core
         /// An out-of-range id falls back to undyed (entry 0).
         /// </summary>
         public static Dye Get(int id) { return (id < 0 || id >= All.Length) ? All[0] : All[id]; }
-        public static int Next(int id, int step)
+        public static int Next(int id, int step = 1)
         {
             int n = All.Length;
             // Get is called first, so an invalid id steps from 0. A negative step wraps: Next(0,

@@ -279,8 +279,11 @@ namespace DoubleBeds.Gameplay
         // ---------------------------------------------------------- interaction
 
         /// <summary>Nearest player currently lying in this side, so two owners can both sleep.</summary>
-        public Player Occupied(int side)
+        public Character Occupied(int side)
         {
+            // A sleeper set by another mod (a thrall, say) holds the side until cleared or destroyed.
+            Character set = _sleeper[Mathf.Clamp(side, 0, 1)];
+            if (set != null) return set;
             Transform point = LiePoint(side);
             if (point == null) return null;
             foreach (Player p in Player.GetAllPlayers())
@@ -291,6 +294,17 @@ namespace DoubleBeds.Gameplay
                 if (Vector3.Distance(p.transform.position, point.position) < 0.45f) return p;
             }
             return null;
+        }
+
+        internal void SetSleeper(int side, Character c) { _sleeper[Mathf.Clamp(side, 0, 1)] = c; }
+        private readonly Character[] _sleeper = new Character[2];
+
+        /// <summary>A player's name, another character's in the selected language, "" for none.</summary>
+        public static string NameOf(Character c)
+        {
+            if (c == null) return "";
+            Player p = c as Player;
+            return p != null ? p.GetPlayerName() : Lang.L(c.m_name);
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace DoubleBeds.UI
             for (int i = 0; i < Palette.All.Length; i++)
             {
                 var dye = Palette.All[i];
-                var sw = Square(rt, "swatch_" + dye.Key, new Color(dye.R, dye.G, dye.B), Swatch);
+                var sw = Square(rt, "swatch_" + dye.Key, new Color((float)dye.R, (float)dye.G, (float)dye.B), Swatch);
                 // Swatches are anchored at the bottom left with centre pivots, so the row is
                 // centred in the panel by offsetting half the spare width plus half a swatch.
                 sw.anchoredPosition = new Vector2((w - row) * 0.5f + i * (Swatch + Gap) + Swatch / 2f, 52f);

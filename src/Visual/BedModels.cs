@@ -791,6 +791,7 @@ namespace DoubleBeds.Visual
             // Drawn into its own PartSet and emitted under the moving transform, so the part's
             // mesh moves with it rather than baking into the static bed mesh.
             ps.Emit(t, name);
+            foreach (MeshRenderer r in t.GetComponentsInChildren<MeshRenderer>(true)) r.sharedMaterial = Mats.Moving(r.sharedMaterial);
             BoxCollider bc = t.gameObject.AddComponent<BoxCollider>();
             bc.center = collider.center;
             bc.size = collider.size;

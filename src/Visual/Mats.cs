@@ -31,6 +31,8 @@ namespace DoubleBeds.Visual
         private static Material _clothBase, _standardBase;
         private static Texture2D _woolTex, _linenTex;
         private static readonly Dictionary<Material, Material> Twins = new Dictionary<Material, Material>();
+        private static readonly Dictionary<Material, Material> MovingTwins = new Dictionary<Material, Material>();
+        private static readonly HashSet<Material> MovingSet = new HashSet<Material>();
         private static readonly int MainTex = Shader.PropertyToID("_MainTex");
         private static readonly int BumpMap = Shader.PropertyToID("_BumpMap");
         private static readonly int Glossiness = Shader.PropertyToID("_Glossiness");
@@ -157,6 +159,22 @@ namespace DoubleBeds.Visual
         }
 
         public static bool IsWool(Material m) { return m != null && WoolSet.Contains(m); }
+
+        // The twin of a material for parts that move: the value noise is switched off so the
+        // surface does not swim as the part slides. Materials without it pass through unchanged.
+        public static Material Moving(Material src)
+        {
+            if (src == null || IsMoving(src)) return src;
+            if (MovingTwins.TryGetValue(src, out Material t) && t != null) return t;
+            t = new Material(src) { name = src.name + "_moving", hideFlags = HideFlags.DontUnloadUnusedAsset };
+            t.SetFloat(ValueNoise, 0f);
+            MovingTwins[src] = t;
+            MovingSet.Add(t);
+            return t;
+        }
+
+        /// <summary>True for a moving twin and for a material that needs none.</summary>
+        public static bool IsMoving(Material m) { return m != null && (MovingSet.Contains(m) || !m.HasProperty(ValueNoise)); }
 
         private static Material Cloth(string name, Texture2D tex, Color tint)
         {
