@@ -1,0 +1,182 @@
+// Stand-in for the host's start (neither a game nor a BepInEx type): the sequence by which BepInEx, Jotunn and
+// the game bring a plugin up, shared by examples/Host and the tests. BepInEx's loader adds each plugin to its own
+// GameObject; the game's scene holds its managers and the vanilla prefabs the mod names (the bed, the crafting
+// stations, a ward, the items of the default recipes, the Hammer and its piece table, the player); Jotunn's
+// OnVanillaPrefabsAvailable is raised once; entering the world runs Game.Start, which spawns the local player,
+// stocked with the recipe items and holding the Hammer. Frames then run through UnityEngine.EngineLoop.
+using System;
+using System.IO;
+using BepInEx;
+using Jotunn.Managers;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class HostStart
+{
+    public const float FrameTime = 1f / 30f;
+
+    private static readonly string[] Items =
+    {
+        "Wood", "DeerHide", "LeatherScraps", "FineWood", "BronzeNails", "TrollHide", "WolfPelt", "Silver", "LinenThread",
+        "LoxPelt", "Tar", "IronNails", "BlackMarble", "YggdrasilWood", "Copper", "Eitr", "Grausten", "FlametalNew",
+        "AskHide", "SurtlingCore",
+    };
+
+    /// <summary>Starts the plugins with their .cfg files under root, enters the world as the player and returns them.</summary>
+    public static Player Run(string root, string player, params Type[] plugins)
+    {
+        EngineLoop.DestroyAll();
+        Paths.ConfigPath = Path.Combine(root, "BepInEx", "config");
+        Directory.CreateDirectory(Paths.ConfigPath);
+        foreach (Type plugin in plugins) new GameObject(plugin.Name).AddComponent(plugin);
+
+        var holder = new GameObject("_VanillaPrefabs");
+        holder.SetActive(false);
+        var scene = new GameObject("_GameMain");
+        scene.SetActive(false);
+        scene.AddComponent<ZNet>();
+        var znetScene = scene.AddComponent<ZNetScene>();
+        var objectDb = scene.AddComponent<ObjectDB>();
+        foreach (Type t in new[] { typeof(EnvMan), typeof(ZoneSystem), typeof(Hud), typeof(MessageHud), typeof(AudioMan), typeof(Chat) })
+            scene.AddComponent(t);
+        foreach (string item in Items) objectDb.m_items.Add(Item(holder, item, ItemDrop.ItemType.Material, null));
+        var table = Prefab(holder, "_HammerPieceTable").AddComponent<PieceTable>();
+        objectDb.m_items.Add(Item(holder, "Hammer", ItemDrop.ItemType.Tool, table));
+        table.m_pieces.Add(Bed(holder));
+        table.m_pieces.Add(Station(holder, "piece_workbench", "$piece_workbench"));
+        table.m_pieces.Add(Station(holder, "piece_stonecutter", "$piece_stonecutter"));
+        GameObject ward = Piece(holder, "guard_stone", "$piece_guardstone", global::Piece.PieceCategory.Misc);
+        ward.AddComponent<PrivateArea>();
+        table.m_pieces.Add(ward);
+        znetScene.m_prefabs.AddRange(table.m_pieces);
+        znetScene.m_prefabs.Add(PlayerPrefab(holder));
+        scene.SetActive(true);
+
+        var ground = new GameObject("terrain", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("terrain") };
+        ground.GetComponent<BoxCollider>().center = new Vector3(0f, -0.5f, 0f);
+        ground.GetComponent<BoxCollider>().size = new Vector3(2000f, 1f, 2000f);
+        var camera = new GameObject("Main Camera", typeof(Camera), typeof(GameCamera)) { tag = "MainCamera" };
+
+        PrefabManager.RaiseVanillaPrefabsAvailable();
+        Game.SetProfile(player, FileHelpers.FileSource.Local);
+        new GameObject("_Game", typeof(Game));
+        Game.instance.GetPlayerProfile().Save();
+        EngineLoop.RunFrame(FrameTime);
+        return Equip(Player.m_localPlayer);
+    }
+
+    /// <summary>Plays as another character: theirs if they are in the world, else they spawn, stocked and equipped.</summary>
+    public static Player UsePlayer(string name)
+    {
+        PlayerProfile profile = PlayerProfile.Load(name, FileHelpers.FileSource.Local) ?? new PlayerProfile(name, FileHelpers.FileSource.Local);
+        profile.Save();
+        bool present = Player.GetAllPlayers().Exists(p => p.GetPlayerID() == profile.GetPlayerID());
+        Player player = Game.instance.UseProfile(profile);
+        return present ? player : Equip(player);
+    }
+
+    /// <summary>Puts up a closed hut (walls and roof on the piece layer) around the point, or takes it away.</summary>
+    public static void Roof(Vector3 center, bool up)
+    {
+        GameObject old = GameObject.Find("_Hut");
+        if (old != null) Object.Destroy(old);
+        if (!up) return;
+        var hut = new GameObject("_Hut") { layer = LayerMask.NameToLayer("piece") };
+        hut.transform.position = center;
+        Vector3[] sides = { new Vector3(4f, 0f, 0f), new Vector3(-4f, 0f, 0f), new Vector3(0f, 0f, 4f), new Vector3(0f, 0f, -4f) };
+        foreach (Vector3 side in sides)
+        {
+            var wall = hut.AddComponent<BoxCollider>();
+            wall.center = side + Vector3.up * 2f;
+            wall.size = side.x != 0f ? new Vector3(0.2f, 4f, 8.2f) : new Vector3(8.2f, 4f, 0.2f);
+        }
+        var roof = hut.AddComponent<BoxCollider>();
+        roof.center = Vector3.up * 4f;
+        roof.size = new Vector3(8.4f, 0.2f, 8.4f);
+    }
+
+    private static Player Equip(Player player)
+    {
+        if (player == null) return null;
+        foreach (string item in Items) player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab(item), 9999);
+        player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Hammer"), 1);
+        player.EquipItem(player.GetInventory().GetAllItems().Find(i => i.m_shared.m_buildPieces != null));
+        return player;
+    }
+
+    private static GameObject Prefab(GameObject holder, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(holder.transform, false);
+        return go;
+    }
+
+    private static GameObject Item(GameObject holder, string name, ItemDrop.ItemType type, PieceTable pieces)
+    {
+        GameObject go = Prefab(holder, name);
+        ItemDrop.SharedData shared = go.AddComponent<ItemDrop>().m_itemData.m_shared;
+        shared.m_name = "$item_" + name.ToLowerInvariant();
+        shared.m_itemType = type;
+        shared.m_maxStackSize = 9999;
+        shared.m_buildPieces = pieces;
+        return go;
+    }
+
+    private static GameObject Piece(GameObject holder, string name, string token, Piece.PieceCategory category)
+    {
+        GameObject go = Prefab(holder, name);
+        go.layer = LayerMask.NameToLayer("piece");
+        go.AddComponent<ZNetView>();
+        var piece = go.AddComponent<Piece>();
+        piece.m_name = token;
+        piece.m_category = category;
+        go.AddComponent<WearNTear>();
+        var box = go.AddComponent<BoxCollider>();
+        box.center = Vector3.up * 0.5f;
+        box.size = Vector3.one;
+        return go;
+    }
+
+    private static GameObject Station(GameObject holder, string name, string token)
+    {
+        GameObject go = Piece(holder, name, token, global::Piece.PieceCategory.Crafting);
+        go.AddComponent<CraftingStation>().m_name = token;
+        return go;
+    }
+
+    // The vanilla single bed: its spawn point and the base area around it.
+    private static GameObject Bed(GameObject holder)
+    {
+        GameObject go = Piece(holder, "bed", "$piece_bed", global::Piece.PieceCategory.Furniture);
+        var piece = go.GetComponent<Piece>();
+        piece.m_comfort = 1;
+        piece.m_comfortGroup = global::Piece.ComfortGroup.Bed;
+        var spawn = new GameObject("spawn");
+        spawn.transform.SetParent(go.transform, false);
+        spawn.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+        go.AddComponent<Bed>().m_spawnPoint = spawn.transform;
+        var area = new GameObject("PlayerBase") { layer = LayerMask.NameToLayer("character_trigger") };
+        area.transform.SetParent(go.transform, false);
+        area.AddComponent<SphereCollider>().radius = 10f;
+        area.GetComponent<SphereCollider>().isTrigger = true;
+        area.AddComponent<EffectArea>().m_type = EffectArea.Type.PlayerBase;
+        return go;
+    }
+
+    private static GameObject PlayerPrefab(GameObject holder)
+    {
+        GameObject go = Prefab(holder, "Player");
+        go.layer = LayerMask.NameToLayer("character");
+        go.AddComponent<ZNetView>();
+        var body = go.AddComponent<CapsuleCollider>();
+        body.center = Vector3.up;
+        body.radius = 0.4f;
+        body.height = 2f;
+        go.AddComponent<ZSyncAnimation>();
+        var eye = new GameObject("EyePos");
+        eye.transform.SetParent(go.transform, false);
+        eye.transform.localPosition = Vector3.up * 1.6f;
+        go.AddComponent<Player>().m_eye = eye.transform;
+        return go;
+    }
+}
