@@ -1,10 +1,12 @@
 // Stand-in for the host's start (neither a game nor a BepInEx type): the sequence by which BepInEx, Jotunn and
 // the game bring a plugin up, shared by examples/Host and the tests. BepInEx's loader adds each plugin to its own
 // GameObject; the game's scene holds its managers and the vanilla prefabs the mod names (the bed, the crafting
-// stations, a ward, the items of the default recipes, the Hammer and its piece table, the player); Jotunn's
-// OnVanillaPrefabsAvailable is raised once; entering the world runs Game.Start, which spawns the local player,
-// stocked with the recipe items and holding the Hammer. Frames then run through UnityEngine.EngineLoop.
+// stations, a ward, a campfire, the items of the default recipes, the Hammer and its piece table, the player,
+// the Rested effect); Jotunn's OnVanillaPrefabsAvailable is raised once; entering the world runs Game.Start,
+// which spawns the local player, stocked with the recipe items and holding the Hammer. Frames then run through
+// UnityEngine.EngineLoop.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using BepInEx;
 using Jotunn.Managers;
@@ -39,6 +41,7 @@ public static class HostStart
         var objectDb = scene.AddComponent<ObjectDB>();
         foreach (Type t in new[] { typeof(EnvMan), typeof(ZoneSystem), typeof(Hud), typeof(MessageHud), typeof(AudioMan), typeof(Chat) })
             scene.AddComponent(t);
+        objectDb.m_StatusEffects.Add(new SE_Rested { m_name = "Rested" });
         foreach (string item in Items) objectDb.m_items.Add(Item(holder, item, ItemDrop.ItemType.Material, null));
         var table = Prefab(holder, "_HammerPieceTable").AddComponent<PieceTable>();
         objectDb.m_items.Add(Item(holder, "Hammer", ItemDrop.ItemType.Tool, table));
@@ -48,6 +51,9 @@ public static class HostStart
         GameObject ward = Piece(holder, "guard_stone", "$piece_guardstone", global::Piece.PieceCategory.Misc);
         ward.AddComponent<PrivateArea>();
         table.m_pieces.Add(ward);
+        GameObject fire = Piece(holder, "fire_pit", "$piece_firepit", global::Piece.PieceCategory.Misc);
+        Area(fire, "heat", EffectArea.Type.Heat | EffectArea.Type.Fire, 3f);
+        table.m_pieces.Add(fire);
         znetScene.m_prefabs.AddRange(table.m_pieces);
         znetScene.m_prefabs.Add(PlayerPrefab(holder));
         scene.SetActive(true);
@@ -73,6 +79,24 @@ public static class HostStart
         bool present = Player.GetAllPlayers().Exists(p => p.GetPlayerID() == profile.GetPlayerID());
         Player player = Game.instance.UseProfile(profile);
         return present ? player : Equip(player);
+    }
+
+    /// <summary>Selects the Hammer's piece of that prefab and places it at the point; the placed object, or null.</summary>
+    public static GameObject Place(Player player, string prefab, Vector3 pos, float yaw = 0f)
+    {
+        GameObject source = player.m_buildPieces?.m_pieces.Find(p => p.name == prefab);
+        if (source == null || !player.SetSelectedPiece(source.GetComponent<Piece>())) return null;
+        var before = new HashSet<Piece>(Object.FindObjectsOfType<Piece>());
+        if (!player.PlacePieceAt(pos, Quaternion.Euler(0f, yaw, 0f))) return null;
+        Piece placed = Array.Find(Object.FindObjectsOfType<Piece>(), p => !before.Contains(p) && p.gameObject != player.m_placementGhost);
+        return placed != null ? placed.gameObject : null;
+    }
+
+    /// <summary>Moves the player to the point when one is given, and turns them to look at the other point.</summary>
+    public static void StandAndLook(Player player, Vector3? stand, Vector3 look)
+    {
+        if (stand.HasValue) player.transform.position = stand.Value;
+        player.SetLookDir((look - player.GetEyePoint()).normalized);
     }
 
     /// <summary>Puts up a closed hut (walls and roof on the piece layer) around the point, or takes it away.</summary>
@@ -155,12 +179,17 @@ public static class HostStart
         spawn.transform.SetParent(go.transform, false);
         spawn.transform.localPosition = new Vector3(0f, 0.5f, 0f);
         go.AddComponent<Bed>().m_spawnPoint = spawn.transform;
-        var area = new GameObject("PlayerBase") { layer = LayerMask.NameToLayer("character_trigger") };
-        area.transform.SetParent(go.transform, false);
-        area.AddComponent<SphereCollider>().radius = 10f;
-        area.GetComponent<SphereCollider>().isTrigger = true;
-        area.AddComponent<EffectArea>().m_type = EffectArea.Type.PlayerBase;
+        Area(go, "PlayerBase", EffectArea.Type.PlayerBase, 10f);
         return go;
+    }
+
+    private static void Area(GameObject piece, string name, EffectArea.Type type, float radius)
+    {
+        var area = new GameObject(name) { layer = LayerMask.NameToLayer("character_trigger") };
+        area.transform.SetParent(piece.transform, false);
+        area.AddComponent<SphereCollider>().radius = radius;
+        area.GetComponent<SphereCollider>().isTrigger = true;
+        area.AddComponent<EffectArea>().m_type = type;
     }
 
     private static GameObject PlayerPrefab(GameObject holder)
