@@ -594,9 +594,9 @@ namespace DoubleBeds.Visual
 
             // The heat: a warm light over the coals and a heat point above them.
             Transform root = bed.Root.transform;
-            Lamp(root, new Vector3(0, 0.30f, 0.2f), new Color(1f, 0.45f, 0.15f), 3.4f, 1.7f, 0.25f, false);
-            // Sits between the coals and the deck.
-            MeshKit.Child(root, "heat", new Vector3(0f, 0.6f, 0f), Quaternion.identity);
+            // Sits between the coals and the deck; the light hangs under it, so both follow the heat setting.
+            Transform heat = MeshKit.Child(root, "heat", new Vector3(0f, 0.6f, 0f), Quaternion.identity);
+            Lamp(heat, new Vector3(0, -0.30f, 0.2f), new Color(1f, 0.45f, 0.15f), 3.4f, 1.7f, 0.25f, false);
 
             Col(bed, new Vector3(0f, ty * 0.5f, 0f), new Vector3(2.5f, ty, 3.0f));
             Col(bed, new Vector3(0f, 1.0f, -1.43f), new Vector3(2.6f, 1.0f, 0.22f));

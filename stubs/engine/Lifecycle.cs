@@ -303,8 +303,9 @@ namespace UnityEngine
             s_pendingDestroy.Clear();
             foreach (Object o in new List<Object>(Object.Live()))
                 if (o is GameObject g && g.m_transform.m_parent == null) DestroyNow(g);
+            // Assets kept from unloading survive, as they survive a scene change, with the caches that hold them.
             foreach (Object o in new List<Object>(Object.Live()))
-                if (!(o is Transform)) DestroyNow(o);
+                if (!(o is Transform) && (o.hideFlags & HideFlags.DontUnloadUnusedAsset) == 0) DestroyNow(o);
             s_coroutines.Clear();
             s_invokes.Clear();
             s_pendingDestroy.Clear();
