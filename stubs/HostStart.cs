@@ -81,11 +81,17 @@ public static class HostStart
         return present ? player : Equip(player);
     }
 
+    /// <summary>Selects the piece of that prefab in the player's build table; false when it has none.</summary>
+    public static bool Select(Player player, string prefab)
+    {
+        GameObject source = player.m_buildPieces?.m_pieces.Find(p => p.name == prefab);
+        return source != null && player.SetSelectedPiece(source.GetComponent<Piece>());
+    }
+
     /// <summary>Selects the Hammer's piece of that prefab and places it at the point; the placed object, or null.</summary>
     public static GameObject Place(Player player, string prefab, Vector3 pos, float yaw = 0f)
     {
-        GameObject source = player.m_buildPieces?.m_pieces.Find(p => p.name == prefab);
-        if (source == null || !player.SetSelectedPiece(source.GetComponent<Piece>())) return null;
+        if (!Select(player, prefab)) return null;
         var before = new HashSet<Piece>(Object.FindObjectsOfType<Piece>());
         if (!player.PlacePieceAt(pos, Quaternion.Euler(0f, yaw, 0f))) return null;
         Piece placed = Array.Find(Object.FindObjectsOfType<Piece>(), p => !before.Contains(p) && p.gameObject != player.m_placementGhost);

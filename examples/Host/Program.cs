@@ -59,8 +59,7 @@ namespace DoubleBeds.Examples
                         Console.WriteLine($"  {p.name}: {Localization.instance.Localize(p.m_name)} ({p.m_category})");
                     return true;
                 case "select":
-                    GameObject piece = _player.m_buildPieces.m_pieces.Find(go => go.name == w[1]);
-                    return piece != null && _player.SetSelectedPiece(piece.GetComponent<Piece>()) && Frames(1);
+                    return HostStart.Select(_player, w[1]) && Frames(1);
                 case "key":
                     if (!Enum.TryParse(w[1], true, out KeyCode key)) return false;
                     bool shift = w.Length > 2 && w[2] == "shift";

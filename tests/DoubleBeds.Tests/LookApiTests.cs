@@ -233,7 +233,7 @@ namespace DoubleBeds.Tests
 
         private static void Select(Player player, string prefab)
         {
-            Assert.True(player.SetSelectedPiece(player.m_buildPieces.m_pieces.Single(p => p.name == prefab).GetComponent<Piece>()));
+            Assert.True(HostStart.Select(player, prefab));
             EngineLoop.RunFrame(HostStart.FrameTime);
         }
 
