@@ -1,10 +1,10 @@
 // Stand-in for the host's start (neither a game nor a BepInEx type): the sequence by which BepInEx, Jotunn and
 // the game bring a plugin up, shared by examples/Host and the tests. BepInEx's loader adds each plugin to its own
-// GameObject; the game's scene holds its managers and the vanilla prefabs the mod names (the bed, the crafting
-// stations, a ward, a campfire, the items of the default recipes, the Hammer and its piece table, the player,
-// the Rested effect); Jotunn's OnVanillaPrefabsAvailable is raised once; entering the world runs Game.Start,
-// which spawns the local player, stocked with the recipe items and holding the Hammer. Frames then run through
-// UnityEngine.EngineLoop.
+// GameObject; the game's scene holds its managers, its main menu (FejdStartup) and the vanilla prefabs the mod
+// and its self test name (the two beds, the crafting stations, a ward, a campfire, the items of the default recipes,
+// the Hammer and its piece table, the player, a dwarf NPC, the Rested effect); Jotunn's OnVanillaPrefabsAvailable
+// is raised once; entering the world from the menu runs Game.Start, which spawns the local player, stocked with
+// the recipe items and holding the Hammer. Frames then run through UnityEngine.EngineLoop.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,6 +27,13 @@ public static class HostStart
     /// <summary>Starts the plugins with their .cfg files under root, enters the world as the player and returns them.</summary>
     public static Player Run(string root, string player, params Type[] plugins)
     {
+        Load(root, plugins);
+        return Enter(player);
+    }
+
+    /// <summary>Starts the plugins with their .cfg files under root, up to the game's main menu (FejdStartup).</summary>
+    public static void Load(string root, params Type[] plugins)
+    {
         EngineLoop.DestroyAll();
         Paths.ConfigPath = Path.Combine(root, "BepInEx", "config");
         Directory.CreateDirectory(Paths.ConfigPath);
@@ -41,21 +48,23 @@ public static class HostStart
         var objectDb = scene.AddComponent<ObjectDB>();
         foreach (Type t in new[] { typeof(EnvMan), typeof(ZoneSystem), typeof(Hud), typeof(MessageHud), typeof(AudioMan), typeof(Chat) })
             scene.AddComponent(t);
-        objectDb.m_StatusEffects.Add(new SE_Rested { m_name = "Rested" });
+        objectDb.m_StatusEffects.Add(new SE_Rested { m_name = "Rested", m_baseTTL = 480f }); // the game's: 8 minutes at comfort 1
         foreach (string item in Items) objectDb.m_items.Add(Item(holder, item, ItemDrop.ItemType.Material, null));
         var table = Prefab(holder, "_HammerPieceTable").AddComponent<PieceTable>();
         objectDb.m_items.Add(Item(holder, "Hammer", ItemDrop.ItemType.Tool, table));
-        table.m_pieces.Add(Bed(holder));
+        table.m_pieces.Add(Bed(holder, "bed"));
+        table.m_pieces.Add(Bed(holder, "piece_bed02"));
         table.m_pieces.Add(Station(holder, "piece_workbench", "$piece_workbench"));
         table.m_pieces.Add(Station(holder, "piece_stonecutter", "$piece_stonecutter"));
         GameObject ward = Piece(holder, "guard_stone", "$piece_guardstone", global::Piece.PieceCategory.Misc);
         ward.AddComponent<PrivateArea>();
         table.m_pieces.Add(ward);
         GameObject fire = Piece(holder, "fire_pit", "$piece_firepit", global::Piece.PieceCategory.Misc);
-        Area(fire, "heat", EffectArea.Type.Heat | EffectArea.Type.Fire, 3f);
+        Area(fire, "heat", EffectArea.Type.Heat | EffectArea.Type.Fire, 3.5f);
         table.m_pieces.Add(fire);
         znetScene.m_prefabs.AddRange(table.m_pieces);
         znetScene.m_prefabs.Add(PlayerPrefab(holder));
+        znetScene.m_prefabs.Add(Dverger(holder));
         scene.SetActive(true);
 
         var ground = new GameObject("terrain", typeof(BoxCollider)) { layer = LayerMask.NameToLayer("terrain") };
@@ -63,9 +72,15 @@ public static class HostStart
         ground.GetComponent<BoxCollider>().size = new Vector3(2000f, 1f, 2000f);
         var camera = new GameObject("Main Camera", typeof(Camera), typeof(GameCamera)) { tag = "MainCamera" };
 
+        new GameObject("_Menu", typeof(FejdStartup));
         PrefabManager.RaiseVanillaPrefabsAvailable();
+    }
+
+    /// <summary>From the main menu, enters the world as the player and returns them, stocked and equipped.</summary>
+    public static Player Enter(string player)
+    {
         Game.SetProfile(player, FileHelpers.FileSource.Local);
-        new GameObject("_Game", typeof(Game));
+        FejdStartup.instance.TransitionToMainScene();
         Game.instance.GetPlayerProfile().Save();
         EngineLoop.RunFrame(FrameTime);
         return Equip(Player.m_localPlayer);
@@ -174,10 +189,10 @@ public static class HostStart
         return go;
     }
 
-    // The vanilla single bed: its spawn point and the base area around it.
-    private static GameObject Bed(GameObject holder)
+    // A vanilla bed (the game's first and second bed): its spawn point and the base area around it.
+    private static GameObject Bed(GameObject holder, string name)
     {
-        GameObject go = Piece(holder, "bed", "$piece_bed", global::Piece.PieceCategory.Furniture);
+        GameObject go = Piece(holder, name, "$piece_bed", global::Piece.PieceCategory.Furniture);
         var piece = go.GetComponent<Piece>();
         piece.m_comfort = 1;
         piece.m_comfortGroup = global::Piece.ComfortGroup.Bed;
@@ -200,18 +215,42 @@ public static class HostStart
 
     private static GameObject PlayerPrefab(GameObject holder)
     {
-        GameObject go = Prefab(holder, "Player");
+        GameObject go = Creature(holder, "Player");
+        go.AddComponent<ZSyncAnimation>();
+        Player player = go.AddComponent<Player>();
+        player.m_eye = Child(go, "EyePos", 1.6f);
+        player.m_head = Child(go, "Head", 1.7f);
+        return go;
+    }
+
+    // The dwarf NPC: a character with its AI.
+    private static GameObject Dverger(GameObject holder)
+    {
+        GameObject go = Creature(holder, "Dverger");
+        go.AddComponent<BaseAI>();
+        go.AddComponent<Character>().m_name = "$enemy_dverger";
+        return go;
+    }
+
+    // A character's body: network view, capsule collider and rigid body.
+    private static GameObject Creature(GameObject holder, string name)
+    {
+        GameObject go = Prefab(holder, name);
         go.layer = LayerMask.NameToLayer("character");
         go.AddComponent<ZNetView>();
         var body = go.AddComponent<CapsuleCollider>();
         body.center = Vector3.up;
         body.radius = 0.4f;
         body.height = 2f;
-        go.AddComponent<ZSyncAnimation>();
-        var eye = new GameObject("EyePos");
-        eye.transform.SetParent(go.transform, false);
-        eye.transform.localPosition = Vector3.up * 1.6f;
-        go.AddComponent<Player>().m_eye = eye.transform;
+        go.AddComponent<Rigidbody>();
         return go;
+    }
+
+    private static Transform Child(GameObject go, string name, float height)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(go.transform, false);
+        child.transform.localPosition = Vector3.up * height;
+        return child.transform;
     }
 }

@@ -26,11 +26,20 @@ namespace DoubleBeds.Examples
         public static void Main()
         {
             string root = Path.Combine(Path.GetTempPath(), "doublebeds-host-" + Environment.ProcessId);
-            _player = HostStart.Run(root, "Ada", typeof(DoubleBedsPlugin));
+            HostStart.Load(root, typeof(DoubleBedsPlugin));
+            if (DoubleBedsPlugin.Instance.GetComponent<DoubleBeds.Dev.SelfTest>() != null)
+            {
+                // As the game does: frames run by themselves, the self test enters its world and quits the game.
+                Console.WriteLine("self test: started");
+                while (!Application.QuitRequested) EngineLoop.RunFrame(HostStart.FrameTime);
+                string report = Path.Combine(Environment.GetEnvironmentVariable("DOUBLEBEDS_SELFTEST"), "report.txt");
+                Console.WriteLine("self test: " + report + "\n" + File.ReadLines(report).Last());
+                EngineLoop.DestroyAll();
+                return;
+            }
+            _player = HostStart.Enter("Ada");
             DoubleBedsApi.WokeTogether += (p, partner) => Console.WriteLine("event: WokeTogether " + p.GetPlayerName() + " beside " + ((partner as Player)?.GetPlayerName() ?? partner.m_name));
             Console.WriteLine("config: " + DoubleBedsPlugin.Instance.Config.ConfigFilePath);
-            if (DoubleBedsPlugin.Instance.GetComponent<DoubleBeds.Dev.SelfTest>() != null)
-                Console.WriteLine("self test: started; its run waits for the game's menu and world, which the stand-ins do not rebuild");
             Console.WriteLine("playing as " + _player.GetPlayerName() + "; " + Usage);
             Show();
             string line;

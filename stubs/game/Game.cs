@@ -200,7 +200,7 @@ public class World
     public void SaveWorldFWLData(DateTime backupTimestamp) { }
 }
 
-/// <summary>The main menu. Its run into a world is not rebuilt: TransitionToMainScene only records the request.</summary>
+/// <summary>The main menu; TransitionToMainScene enters the world with the profile selected by Game.SetProfile.</summary>
 public class FejdStartup : MonoBehaviour
 {
     private static FejdStartup s_instance;
@@ -213,7 +213,12 @@ public class FejdStartup : MonoBehaviour
     private void Awake() => s_instance = this;
     private void OnDestroy() { if (s_instance == this) s_instance = null; }
 
-    public void TransitionToMainScene() => Debug.Log("FejdStartup: entering " + m_world?.m_name + " (not rebuilt by the stand-in)");
+    /// <summary>The menu gives way to the world: Game's Awake loads the selected profile, its Start spawns the player.</summary>
+    public void TransitionToMainScene()
+    {
+        new GameObject("_Game", typeof(Game));
+        Destroy(gameObject);
+    }
 }
 
 public static class Utils

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace DoubleBeds.Tests
@@ -15,8 +16,10 @@ namespace DoubleBeds.Tests
                 RedirectStandardOutput = true,
             };
             start.Environment["DOUBLEBEDS_SELFTEST"] = selfTest;
+            start.Environment["DOUBLEBEDS_SELFTEST_WORLD"] = "1";
             using (Process host = Process.Start(start))
             {
+                // Only the example's own play reads this; the self test runs by itself until it quits the game.
                 host.StandardInput.WriteLine("quit");
                 string output = host.StandardOutput.ReadToEnd();
                 host.WaitForExit();
@@ -25,14 +28,16 @@ namespace DoubleBeds.Tests
         }
 
         [Fact]
-        public void Self_test_starts_only_with_the_variable_and_savedir()
+        public void Self_test_runs_to_its_report_only_with_the_variable_and_savedir()
         {
             string root = Path.Combine(Path.GetTempPath(), "doublebeds-tests", Path.GetRandomFileName());
             string report = Path.Combine(root, "report");
             const string started = "self test: started";
 
             Assert.Contains(started, RunExample(report, "-savedir " + Path.Combine(root, "saves")));
-            Assert.True(Directory.Exists(report));
+            string[] lines = File.ReadAllLines(Path.Combine(report, "report.txt"));
+            Assert.StartsWith("RESULT pass ", lines.Last());
+            Assert.Contains(lines, l => l.StartsWith("PASS eight beds registered"));
 
             string noSaveDir = RunExample(report, "");
             Assert.DoesNotContain(started, noSaveDir);
