@@ -196,10 +196,7 @@ public static class HostStart
         var piece = go.GetComponent<Piece>();
         piece.m_comfort = 1;
         piece.m_comfortGroup = global::Piece.ComfortGroup.Bed;
-        var spawn = new GameObject("spawn");
-        spawn.transform.SetParent(go.transform, false);
-        spawn.transform.localPosition = new Vector3(0f, 0.5f, 0f);
-        go.AddComponent<Bed>().m_spawnPoint = spawn.transform;
+        go.AddComponent<Bed>().m_spawnPoint = Child(go, "spawn", 0.5f);
         Area(go, "PlayerBase", EffectArea.Type.PlayerBase, 10f);
         return go;
     }
