@@ -94,9 +94,9 @@ public static class Pieces
                     if (built == null) continue;
                     built.m_comfort = piece.m_comfort;
                     // The comfort list is kept in step with the new value: a bed set to 0 leaves
-                    // it, one above 0 is in it.
-                    if (built.m_comfort > 0) Piece.s_allComfortPieces.Add(built);
-                    else Piece.s_allComfortPieces.Remove(built);
+                    // it, one above 0 is in it once.
+                    if (built.m_comfort <= 0) Piece.s_allComfortPieces.Remove(built);
+                    else if (!Piece.s_allComfortPieces.Contains(built)) Piece.s_allComfortPieces.Add(built);
                 }
             }
             catch (System.Exception ex)

@@ -356,7 +356,8 @@ namespace DoubleBeds.Gameplay
             // Stacked beds split at the height halfway between the two lies, side-by-side ones at
             // local height 0.
             float lower = Kind != null && Kind.Stacked
-                ? (LiePoint(0).localPosition.y + LiePoint(1).localPosition.y) * 0.5f : 0f;
+                ? (transform.InverseTransformPoint(LiePoint(0).position).y
+                   + transform.InverseTransformPoint(LiePoint(1).position).y) * 0.5f : 0f;
             return Sides.Aimed(Kind != null && Kind.Stacked, local.x, local.y, lower);
         }
 
@@ -546,7 +547,7 @@ namespace DoubleBeds.Gameplay
         /// </summary>
         private Vector3 DetachOffset(int side)
         {
-            Vector3 lie = LiePoint(side).localPosition;
+            Vector3 lie = transform.InverseTransformPoint(LiePoint(side).position);
             float half = Kind != null ? BedLook.HalfWidth(Kind) : 1.1f;
             // The sheltering Box kind tries only the left (-1) side. Other kinds try their own
             // side first, then the far side, and stacked beds try left and then right.

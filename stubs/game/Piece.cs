@@ -20,7 +20,7 @@ public class Piece : MonoBehaviour
     }
 
     /// <summary>The built pieces that give comfort.</summary>
-    public static readonly HashSet<Piece> s_allComfortPieces = new HashSet<Piece>();
+    public static readonly List<Piece> s_allComfortPieces = new List<Piece>();
     private static readonly List<Piece> s_allPieces = new List<Piece>();
 
     public string m_name = "";

@@ -97,7 +97,8 @@ namespace DoubleBeds.Tests
             Assert.Equal(0, built.m_comfort);
             Assert.DoesNotContain(built, Piece.s_allComfortPieces);
             BedKind.Plank.Comfort.Value = 1;
-            Assert.Contains(built, Piece.s_allComfortPieces);
+            BedKind.Plank.Comfort.Value = 2;
+            Assert.Single(Piece.s_allComfortPieces, p => p == built);
         }
 
         [Fact]
