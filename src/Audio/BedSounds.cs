@@ -74,9 +74,7 @@ namespace DoubleBeds.Audio
             }
         }
 
-        /// <summary>
-        /// Each clip is generated on first use and then cached for the session.
-        /// </summary>
+        // Each clip is generated on first use and then cached for the session.
         static AudioClip SlideShut { get { return _slideShut != null ? _slideShut : (_slideShut = Make("DoubleBeds_SlideShut", Slide(true))); } }
         static AudioClip SlideOpen { get { return _slideOpen != null ? _slideOpen : (_slideOpen = Make("DoubleBeds_SlideOpen", Slide(false))); } }
         static AudioClip Swish { get { return _swish != null ? _swish : (_swish = Make("DoubleBeds_Swish", Curtain())); } }

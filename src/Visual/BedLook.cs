@@ -35,6 +35,6 @@ namespace DoubleBeds.Visual
                     r.sharedMaterial = r.GetComponentInParent<Mover>() != null ? Mats.Moving(wool) : wool;
         }
 
-        public static float HalfWidth(BedKind k) => DoubleBeds.Visual.BedModels.Size(k).x * 0.5f;
+        public static float HalfWidth(BedKind k) => BedModels.Size(k).x * 0.5f;
     }
 }

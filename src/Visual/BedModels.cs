@@ -77,9 +77,9 @@ namespace DoubleBeds.Visual
                 case "jarl":   Jarl(ps, bed, wool); break;
                 case "canopy": Canopy(ps, bed, wool); break;
                 case "dvergr": Dvergr(ps, bed, wool); break;
+                case "ember":  Ember(ps, bed, wool); break;
                 // An unknown key builds no shape, yet the model, its BedLook and an empty collider
                 // list are still returned.
-                case "ember":  Ember(ps, bed, wool); break;
             }
             // Everything drawn into the shared PartSet becomes the static mesh; moving parts and
             // borrowed meshes were already attached as separate children.
@@ -298,8 +298,8 @@ namespace DoubleBeds.Visual
                 // p is the centre of board i measured from the panel centre, so boards tile the
                 // run exactly from -run/2 to +run/2.
                 float p = -run * 0.5f + w * (i + 0.5f);
-                // Boards are cut one at a time, so no two sit at exactly the same depth:
-                // the seams are the only regular pattern left on the wall.
+                // Boards are cut one at a time, so neighbouring boards sit at slightly different
+                // depths: the seams are the only regular pattern left on the wall.
                 float jitter = ((i * 37) % 5 - 2) * 0.003f;
                 Vector3 at = alongZ ? new Vector3(c.x + jitter, c.y, c.z + p) : new Vector3(c.x + p, c.y, c.z + jitter);
                 // Each board is 8 mm narrower than its slot, leaving a 4 mm gap on each side that
@@ -420,13 +420,13 @@ namespace DoubleBeds.Visual
             RoofCol(bed, new Vector3(0f, 2.18f, 0f), new Vector3(2.34f, 0.06f, 2.86f));
 
             // Drawable curtains on both long sides and the foot, each gathering toward its post.
-            float lh = 1.73f;
-            Curtain(bed, wool, "curtain_lh", new Vector3(-1.15f, 2.07f, -1.37f), Quaternion.Euler(0f, -90f, 0f), 1.37f, lh, 0.1f);
-            Curtain(bed, wool, "curtain_lf", new Vector3(-1.15f, 2.07f, 1.37f), Quaternion.Euler(0f, 90f, 0f), 1.37f, lh, 1.7f);
-            Curtain(bed, wool, "curtain_rh", new Vector3( 1.15f, 2.07f, -1.37f), Quaternion.Euler(0f, -90f, 0f), 1.37f, lh, 2.9f);
-            Curtain(bed, wool, "curtain_rf", new Vector3( 1.15f, 2.07f, 1.37f), Quaternion.Euler(0f, 90f, 0f), 1.37f, lh, 0.9f);
-            Curtain(bed, wool, "curtain_fl", new Vector3(-1.12f, 2.07f, 1.4f), Quaternion.identity, 1.12f, lh, 2.2f);
-            Curtain(bed, wool, "curtain_fr", new Vector3( 1.12f, 2.07f, 1.4f), Quaternion.Euler(0f, 180f, 0f), 1.12f, lh, 3.3f);
+            float height = 1.73f;
+            Curtain(bed, wool, "curtain_lh", new Vector3(-1.15f, 2.07f, -1.37f), Quaternion.Euler(0f, -90f, 0f), 1.37f, height, 0.1f);
+            Curtain(bed, wool, "curtain_lf", new Vector3(-1.15f, 2.07f, 1.37f), Quaternion.Euler(0f, 90f, 0f), 1.37f, height, 1.7f);
+            Curtain(bed, wool, "curtain_rh", new Vector3( 1.15f, 2.07f, -1.37f), Quaternion.Euler(0f, -90f, 0f), 1.37f, height, 2.9f);
+            Curtain(bed, wool, "curtain_rf", new Vector3( 1.15f, 2.07f, 1.37f), Quaternion.Euler(0f, 90f, 0f), 1.37f, height, 0.9f);
+            Curtain(bed, wool, "curtain_fl", new Vector3(-1.12f, 2.07f, 1.4f), Quaternion.identity, 1.12f, height, 2.2f);
+            Curtain(bed, wool, "curtain_fr", new Vector3( 1.12f, 2.07f, 1.4f), Quaternion.Euler(0f, 180f, 0f), 1.12f, height, 3.3f);
             // Carved dragon heads on the foot posts.
             Transform root = bed.Root.transform;
             for (int s = -1; s <= 1; s += 2)
@@ -523,19 +523,19 @@ namespace DoubleBeds.Visual
 
         private static void Ember(PartSet ps, BuiltBed bed, Material wool)
         {
-            Material iron = Mats.Grausten;
+            Material grausten = Mats.Grausten;
             float[] cells = { -1.50f, -1.01f, -0.59f, -0.21f, 0.21f, 0.59f, 1.01f, 1.50f };
 
             // Low side walls: solid panels alternating with grated cells.
             for (int sx = -1; sx <= 1; sx += 2)
             {
                 float wx = sx * 1.19f;
-                Bx(ps, iron, new Vector3(wx, 0.06f, 0f), new Vector3(0.12f, 0.12f, 3.0f));
-                Bx(ps, iron, new Vector3(wx, 0.43f, 0f), new Vector3(0.12f, 0.14f, 3.0f));
+                Bx(ps, grausten, new Vector3(wx, 0.06f, 0f), new Vector3(0.12f, 0.12f, 3.0f));
+                Bx(ps, grausten, new Vector3(wx, 0.43f, 0f), new Vector3(0.12f, 0.14f, 3.0f));
                 // Even indices pair into solid panels: cells 0-1, 2-3, 4-5, 6-7; the array length
                 // must stay even or cells[i+1] runs past the end.
                 for (int i = 0; i < cells.Length; i += 2)
-                    Bx(ps, iron, new Vector3(wx, 0.24f, (cells[i] + cells[i + 1]) * 0.5f), new Vector3(0.12f, 0.24f, cells[i + 1] - cells[i]));
+                    Bx(ps, grausten, new Vector3(wx, 0.24f, (cells[i] + cells[i + 1]) * 0.5f), new Vector3(0.12f, 0.24f, cells[i + 1] - cells[i]));
                 // Odd pairs 1-2, 3-4, 5-6 are the gaps between the solid panels and get grates, so
                 // panels and grates alternate along the wall.
                 for (int i = 1; i < cells.Length - 1; i += 2)
@@ -545,18 +545,18 @@ namespace DoubleBeds.Visual
             // Foot wall, grated the same way, and the solid head wall.
             float[] strips = { -1.13f, -0.7f, -0.3f, 0.3f, 0.7f, 1.13f };
             float gz = 1.44f;
-            Bx(ps, iron, new Vector3(0f, 0.06f, gz), new Vector3(2.26f, 0.12f, 0.12f));
-            Bx(ps, iron, new Vector3(0f, 0.43f, gz), new Vector3(2.26f, 0.14f, 0.12f));
+            Bx(ps, grausten, new Vector3(0f, 0.06f, gz), new Vector3(2.26f, 0.12f, 0.12f));
+            Bx(ps, grausten, new Vector3(0f, 0.43f, gz), new Vector3(2.26f, 0.14f, 0.12f));
             // Same pairing as the side walls: strips 0-1, 2-3 and 4-5 are solid, 1-2 and 3-4 are
             // grated; the length must stay even.
             for (int i = 0; i < strips.Length; i += 2)
-                Bx(ps, iron, new Vector3((strips[i] + strips[i + 1]) * 0.5f, 0.24f, gz), new Vector3(strips[i + 1] - strips[i], 0.24f, 0.12f));
+                Bx(ps, grausten, new Vector3((strips[i] + strips[i + 1]) * 0.5f, 0.24f, gz), new Vector3(strips[i + 1] - strips[i], 0.24f, 0.12f));
             for (int i = 1; i < strips.Length - 1; i += 2)
                 Grate(ps, new Vector3((strips[i] + strips[i + 1]) * 0.5f, 0f, 1.505f), false, strips[i + 1] - strips[i]);
-            Bx(ps, iron, new Vector3(0f, 0.25f, -gz), new Vector3(2.26f, 0.50f, 0.12f));
+            Bx(ps, grausten, new Vector3(0f, 0.25f, -gz), new Vector3(2.26f, 0.50f, 0.12f));
 
-            // Iron deck over the box and the glowing bed of coals beneath it.
-            Bx(ps, iron, new Vector3(0f, 0.54f, 0f), new Vector3(2.54f, 0.08f, 3.04f));
+            // Grausten deck over the box and the glowing bed of coals beneath it.
+            Bx(ps, grausten, new Vector3(0f, 0.54f, 0f), new Vector3(2.54f, 0.08f, 3.04f));
             Bx(ps, Mats.Glow, new Vector3(0f, 0.14f, 0f), new Vector3(2.24f, 0.04f, 2.74f));
             // Embers scattered across the coals.
             System.Random rnd = new System.Random(77);
@@ -574,8 +574,8 @@ namespace DoubleBeds.Visual
                     Bx(ps, Mats.Flametal, new Vector3(sx * 1.26f, 0.30f, sz * 1.51f), new Vector3(0.10f, 0.6f, 0.10f), 2f);
 
             // Head board and its top lip.
-            Bx(ps, iron, new Vector3(0f, 1.0f, -1.43f), new Vector3(2.5f, 0.92f, 0.14f));
-            Bx(ps, iron, new Vector3(0f, 1.48f, -1.43f), new Vector3(2.6f, 0.07f, 0.22f));
+            Bx(ps, grausten, new Vector3(0f, 1.0f, -1.43f), new Vector3(2.5f, 0.92f, 0.14f));
+            Bx(ps, grausten, new Vector3(0f, 1.48f, -1.43f), new Vector3(2.6f, 0.07f, 0.22f));
 
             // Head badge: a flametal disc with a glowing centre, ringed by twelve bars
             // like the hours of a clock.
@@ -584,8 +584,7 @@ namespace DoubleBeds.Visual
             MeshKit.Cylinder(ps[Mats.Glow], hc, hc + new Vector3(0f, 0f, 0.03f), 0.09f, 16, true, 1f, 1f);
             for (int h = 0; h < 12; h++)
             {
-                float ang = h * 30f;
-                Quaternion qa = Quaternion.Euler(0f, 0f, ang);
+                Quaternion qa = Quaternion.Euler(0f, 0f, h * 30f);
                 BxR(ps, Mats.Flametal, hc + qa * new Vector3(0f, 0.31f, 0.005f), new Vector3(0.04f, h % 2 == 0 ? 0.18f : 0.12f, 0.03f), qa, 2f);
             }
 
@@ -594,7 +593,8 @@ namespace DoubleBeds.Visual
 
             // The heat: a warm light over the coals and a heat point above them.
             Transform root = bed.Root.transform;
-            // Sits between the coals and the deck; the light hangs under it, so both follow the heat setting.
+            // Sits just above the deck; the light hangs under it, between the coals and the deck, so
+            // both follow the heat setting.
             Transform heat = MeshKit.Child(root, "heat", new Vector3(0f, 0.6f, 0f), Quaternion.identity);
             Lamp(heat, new Vector3(0, -0.30f, 0.2f), new Color(1f, 0.45f, 0.15f), 3.4f, 1.7f, 0.25f, false);
 
@@ -684,27 +684,26 @@ namespace DoubleBeds.Visual
             // Stuffed mattress.
             SoftKit.Cushion(ps[d.Mattress], new Vector3(d.X, d.Bottom + d.Thick * 0.5f, d.Z), new Vector3(d.Width, d.Thick, d.Length), 0.35f, 0.12f, 28, 1.4f);
 
-            // zf is the head end and zt the foot end; negative Z is always the head in these
-            // models.
-            float zf = d.Z - d.Length * 0.5f, zt = d.Z + d.Length * 0.5f;
+            // Negative Z is always the head in these models.
+            float zHead = d.Z - d.Length * 0.5f, zFoot = d.Z + d.Length * 0.5f;
             // Wool cover from below the pillows to the foot, its sides hanging down
             // (and its foot edge too, where the bed asks for it).
-            Drape coverage = new Drape { Top = top + 0.025f, CenterX = d.X, HalfWidth = d.Width * 0.5f - 0.07f,
-                Z0 = zf + 0.62f, Z1 = zt - 0.07f, Edge = 0.08f, DropSides = d.Thick * 0.75f, DropFoot = d.FootHang ? d.Thick * 0.75f : 0f,
+            Drape cover = new Drape { Top = top + 0.025f, CenterX = d.X, HalfWidth = d.Width * 0.5f - 0.07f,
+                Z0 = zHead + 0.62f, Z1 = zFoot - 0.07f, Edge = 0.08f, DropSides = d.Thick * 0.75f, DropFoot = d.FootHang ? d.Thick * 0.75f : 0f,
                 Floor = d.Bottom + 0.01f, Wave = 0.018f, Folds = 0.02f, Seed = d.Seed, HangLeft = true, HangRight = true };
-            SoftKit.Cover(ps[d.Wool], coverage, 40, 40, 1.6f, false, 0.03f);
+            SoftKit.Cover(ps[d.Wool], cover, 40, 40, 1.6f, false, 0.03f);
 
             // Under-sheet under the pillows, drooping at the sides for tucks.
-            Drape under = coverage;
-            // The under-sheet runs from 3 cm above the cover's head edge to 24 cm past it, so it
+            Drape under = cover;
+            // The under-sheet runs from 3 cm headward of the cover's head edge to 24 cm past it, so it
             // tucks under the cover's start.
-            under.Top = top + 0.05f; under.Z0 = coverage.Z0 - 0.03f; under.Z1 = coverage.Z0 + 0.24f;
+            under.Top = top + 0.05f; under.Z0 = cover.Z0 - 0.03f; under.Z1 = cover.Z0 + 0.24f;
             under.DropFoot = 0f; under.DropSides = d.Thick * 0.5f; under.Floor = top - d.Thick * 0.45f;
-            under.HalfWidth = coverage.HalfWidth + 0.01f;
+            under.HalfWidth = cover.HalfWidth + 0.01f;
             SoftKit.Cover(ps[d.Sheet], under, 36, 6, 2.0f, false, 0.02f);
 
             // Pillows: one wide or two side by side.
-            float pz = zf + 0.30f;
+            float pz = zHead + 0.30f;
             // Any count other than 1, including 0, gets two pillows.
             if (d.Pillows == 1)
             {
@@ -720,11 +719,11 @@ namespace DoubleBeds.Visual
             // bed asks for it, with optional top layers just above.
             if (d.Pelt != null)
             {
-                Drape pelt = coverage;
+                Drape pelt = cover;
                 // The pelt starts just past the bed centre, so it covers only the foot half, and
                 // is slightly wider than the cover so its edges show.
                 pelt.Top = top + 0.06f; pelt.HalfWidth = d.Width * 0.5f - 0.02f; pelt.Z0 = d.Z + 0.05f;
-                pelt.Z1 = zt - 0.08f; pelt.DropSides = d.Thick * 0.55f;
+                pelt.Z1 = zFoot - 0.08f; pelt.DropSides = d.Thick * 0.55f;
                 pelt.DropFoot = d.FootHang ? d.Thick * 0.5f : 0f;
                 pelt.Folds = 0.012f;
                 SoftKit.Cover(ps[d.Pelt], pelt, 30, 24, 1.0f, true, 0.01f);
@@ -733,15 +732,15 @@ namespace DoubleBeds.Visual
                     {
                         // Each top layer is lifted 11 mm more than the last, so the two layers and
                         // the pelt never share a depth.
-                        Drape bits = pelt; bits.Top += 0.011f * k;
-                        SoftKit.Cover(ps[d.PeltTop], bits, 30, 24, 1.0f, true, 0.004f);
+                        Drape layer = pelt; layer.Top += 0.011f * k;
+                        SoftKit.Cover(ps[d.PeltTop], layer, 30, 24, 1.0f, true, 0.004f);
                     }
             }
             return top;
         }
 
         #endregion
-        #region Moving parts, borrowing, lights, lands
+        #region Moving parts, borrowing, lights
         /// <summary>Copies the first matching mesh of a stock prefab under <paramref name="parent"/>.</summary>
         private static Transform Borrow(Transform parent, string prefab, string child, Material mat, Vector3 pos, Quaternion rot, Vector3 scale)
         {
@@ -756,12 +755,12 @@ namespace DoubleBeds.Visual
                 // only one piece is ever copied.
                 if (mf.sharedMesh == null || (child != null && mf.name != child)) continue;
                 MeshRenderer r = mf.GetComponent<MeshRenderer>();
-                MeshRenderer t = MeshKit.Part(parent, "borrowed_" + prefab, mf.sharedMesh,
+                MeshRenderer part = MeshKit.Part(parent, "borrowed_" + prefab, mf.sharedMesh,
                     mat ?? (r ? r.sharedMaterial : null), true);
-                t.transform.localPosition = pos;
-                t.transform.localRotation = rot;
-                t.transform.localScale = scale;
-                return t.transform;
+                part.transform.localPosition = pos;
+                part.transform.localRotation = rot;
+                part.transform.localScale = scale;
+                return part.transform;
             }
             return null;
         }

@@ -30,7 +30,7 @@ namespace DoubleBeds.Visual
         private static readonly HashSet<Material> WoolSet = new HashSet<Material>();
         private static Material _clothBase, _standardBase;
         private static Texture2D _woolTex, _linenTex;
-        private static readonly Dictionary<Material, Material> Twins = new Dictionary<Material, Material>();
+        private static readonly Dictionary<Material, Material> IconTwins = new Dictionary<Material, Material>();
         private static readonly Dictionary<Material, Material> MovingTwins = new Dictionary<Material, Material>();
         private static readonly HashSet<Material> MovingSet = new HashSet<Material>();
         private static readonly int MainTex = Shader.PropertyToID("_MainTex");
@@ -322,7 +322,7 @@ namespace DoubleBeds.Visual
         public static Material IconTwin(Material src)
         {
             if (src == null) return null;
-            if (Twins.TryGetValue(src, out var t) && t != null) return t;
+            if (IconTwins.TryGetValue(src, out var t) && t != null) return t;
             if (src.shader != null && src.shader.name == "Standard") return src;
             // Without a Standard base the source itself is returned, so callers may get a
             // non-Standard material back.
@@ -338,7 +338,7 @@ namespace DoubleBeds.Visual
             if (t.HasProperty(Glossiness)) t.SetFloat(Glossiness, src.HasProperty(Glossiness) ? Mathf.Min(0.5f, src.GetFloat(Glossiness)) : 0.2f);
             if (src.shader != null && src.shader.name.Contains("Rug"))               // keep its cut pelt shape
             { t.SetFloat("_Mode", 1f); t.SetFloat("_Cutoff", 0.5f); t.EnableKeyword("_ALPHATEST_ON"); t.renderQueue = 2450; }
-            Twins[src] = t;
+            IconTwins[src] = t;
             return t;
         }
     }

@@ -119,12 +119,12 @@ namespace DoubleBeds.Visual
             else { z = d.Z1 + d.Edge; hf = -d.Edge - (f - arc); hz = 0.3f + 0.7f * Mathf.Clamp01((f - arc) / Mathf.Max(0.01f, d.DropFoot)); }
             // e fades the surface waves toward 0 as the cloth bends and hangs, since hs and hz
             // rise from 0 to 1 there.
-            float Q = d.Seed, e = (1f - hs) * (1f - hz);
-            float wav = d.Wave * e * (0.55f * Mathf.Sin(s * 4.1f + t * 1.7f + Q) + 0.30f * Mathf.Sin(t * 5.3f - s * 2.2f + 2.1f * Q) + 0.15f * Mathf.Sin(s * 9.7f + t * 7.9f + Q * 0.7f));
+            float seed = d.Seed, e = (1f - hs) * (1f - hz);
+            float wav = d.Wave * e * (0.55f * Mathf.Sin(s * 4.1f + t * 1.7f + seed) + 0.30f * Mathf.Sin(t * 5.3f - s * 2.2f + 2.1f * seed) + 0.15f * Mathf.Sin(s * 9.7f + t * 7.9f + seed * 0.7f));
             // Side folds grow with hs, so they only appear where the cloth turns down and are
             // strongest on the straight drop.
-            float foldS = d.Folds * hs * Mathf.Sin(t * 11f + Q) * (0.7f + 0.3f * Mathf.Sin(t * 3.1f + Q));
-            float foldT = d.Folds * hz * Mathf.Sin(s * 11f + 1.3f * Q) * (0.7f + 0.3f * Mathf.Sin(s * 2.9f + Q));
+            float foldS = d.Folds * hs * Mathf.Sin(t * 11f + seed) * (0.7f + 0.3f * Mathf.Sin(t * 3.1f + seed));
+            float foldT = d.Folds * hz * Mathf.Sin(s * 11f + 1.3f * seed) * (0.7f + 0.3f * Mathf.Sin(s * 2.9f + seed));
             float y = d.Top + h + hf + wav;
             // Clamping at Floor stops a long drop from passing through the ground.
             if (y < d.Floor) y = d.Floor;
