@@ -5,7 +5,7 @@ using UnityEngine;
 namespace DoubleBeds;
 
 /// <summary>
-/// All settings. Everything Server sync is marked with a lock icon in ConfigurationManager
+/// All settings. Every admin-only setting is marked with a lock icon in ConfigurationManager
 /// and is overruled by the server for every player; everything else is local.
 /// </summary>
 public static class Cfg

@@ -112,6 +112,6 @@ public static class Lang
         try { return string.Format(text, args); } catch (System.FormatException) { return text; }
     }
 
-    /// <summary>A localized piece name or description; returns the token while no localization is loaded.</summary>
+    /// <summary>A localized $token (a piece's or character's name or text); returns the token while no localization is loaded.</summary>
     public static string L(string token) => Localization.instance != null ? Localization.instance.Localize(token) : token;
 }

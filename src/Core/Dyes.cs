@@ -1,7 +1,7 @@
 namespace DoubleBeds.Core
 {
     /// <summary>
-    /// The colour a claim cloth (spawn covering) is stained with.
+    /// A dye for the wool bundle over a bed's sheets.
     /// </summary>
     public sealed class Dye
     {

@@ -9,18 +9,21 @@ namespace DoubleBeds.Gameplay
     public sealed class BedKind
     {
         /// <summary>
-        /// Prefab is always "doublebed_" plus Key; ByPrefab and Token rely on this naming.
+        /// Prefab is always "doublebed_" plus Key; ByPrefab relies on this naming.
         /// </summary>
         public readonly string Key, Prefab, DefaultStation, DefaultRecipe;
         public readonly int DefaultComfort;
         public bool Stacked, Shelter, Heat;
+        /// <summary>
+        /// DefaultColor is a palette index.
+        /// </summary>
         public int DefaultColor;
-        public ConfigEntry<string> Recipe;
-        public ConfigEntry<string> Station;
         /// <summary>
         /// These entries start unset; they are filled from config elsewhere and override the
         /// Default values.
         /// </summary>
+        public ConfigEntry<string> Recipe;
+        public ConfigEntry<string> Station;
         public ConfigEntry<int> Comfort;
 
         public string Token => "db_piece_" + Key;
@@ -30,9 +33,7 @@ namespace DoubleBeds.Gameplay
             Key = key; Prefab = "doublebed_" + key; DefaultStation = station; DefaultRecipe = recipe; DefaultComfort = comfort; DefaultColor = color;
         }
 
-        /// <summary>
-        /// DefaultColor is a palette index; Straw uses the first dye.
-        /// </summary>
+        // Straw uses the first dye.
         public static readonly BedKind Straw = new BedKind("straw", "piece_workbench", "Wood:8,DeerHide:4,LeatherScraps:4", 1, 0);
         public static readonly BedKind Plank = new BedKind("plank", "piece_workbench", "Wood:16,DeerHide:6,LeatherScraps:6", 1, 2);
         public static readonly BedKind Bunk = new BedKind("bunk", "piece_workbench", "Wood:24,DeerHide:6,LeatherScraps:8", 1, 6) { Stacked = true };

@@ -13,8 +13,8 @@ namespace DoubleBeds.Gameplay
     internal static class BedPatches
     {
         /// <summary>
-        /// Vanilla beds have no DoubleBed, so every patch below returns true and lets the game's
-        /// own method run for them.
+        /// Vanilla beds have no DoubleBed, so every patch that asks Of returns true for them and
+        /// lets the game's own method run.
         /// </summary>
         private static DoubleBed Of(Bed bed) => bed ? bed.GetComponent<DoubleBed>() : null;
 

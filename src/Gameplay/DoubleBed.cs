@@ -21,18 +21,18 @@ namespace DoubleBeds.Gameplay
         public int ColorId
         {
             // On the ghost the colour follows the placement selection, so changing the selection
-            // repaints it; a built bed without a ZDO reads 2, and one whose ZDO has no colour
-            // reads its kind's default.
+            // repaints it; a built bed without a ZDO reads the palette's default, and one whose ZDO
+            // has no colour reads its kind's default.
             get { return IsGhost ? Selection.ColorFor(Kind)
                       : (_nview != null && _nview.GetZDO() != null)
-                          ? _nview.GetZDO().GetInt(Keys.Color, Kind?.DefaultColor ?? 2) : 2; }
+                          ? _nview.GetZDO().GetInt(Keys.Color, Kind?.DefaultColor ?? Palette.Default) : Palette.Default; }
         }
 
         /// <summary>
-        /// Index 0 is the first side and 1 the second; every caller goes through LiePoint, which
-        /// clamps any other index into this range.
+        /// Index 0 is the first side and 1 the second; LiePoint clamps any other index into this
+        /// range.
         /// </summary>
-        private readonly Transform[] _lie = new Transform[2];
+        private readonly Transform[] _lie = new Transform[Sides.Count];
         private ZNetView _nview;
         private Bed _bed;
         private Transform _probe;
@@ -75,7 +75,7 @@ namespace DoubleBeds.Gameplay
 
             // Children named "lie_0" and "lie_1" may sit anywhere under the bed, hence the
             // recursive search; if one is missing, LiePoint returns null for that side.
-            for (int side = 0; side < 2; side++) _lie[side] = FindDeep(transform, "lie_" + side);
+            for (int side = 0; side < Sides.Count; side++) _lie[side] = FindDeep(transform, "lie_" + side);
             _probe = FindDeep(transform, "shelter_probe");
             Transform heat = FindDeep(transform, "heat");
             _heat = heat ? heat.gameObject : null;
@@ -159,7 +159,7 @@ namespace DoubleBeds.Gameplay
             {
                 // Moves at 1/1.4 per second, so a full open or close takes about 1.4 seconds
                 // whatever the frame rate.
-                _closed = Mathf.MoveTowards(_closed, target, Time.deltaTime / 1.4f);
+                _closed = Mathf.MoveTowards(_closed, target, Time.deltaTime / Tuning.MoverSeconds);
                 // The curtains follow the eased value, so they start and stop gently while _closed
                 // itself changes linearly.
                 if (_movers.Length > 0) SetMovers(Mathf.SmoothStep(0f, 1f, _closed));
@@ -221,7 +221,7 @@ namespace DoubleBeds.Gameplay
         {
             // Only the ZDO holder writes, so two claims racing for the same side settle on
             // whichever reaches the holder first.
-            if (!_nview.IsOwner() || side < 0 || side >= 2) return;
+            if (!_nview.IsOwner() || side < 0 || side >= Sides.Count) return;
             ZDO zdo = _nview.GetZDO();
             // A side already taken stays taken, and one player cannot hold both sides of the same
             // bed.
@@ -234,7 +234,7 @@ namespace DoubleBeds.Gameplay
         {
             // A release only clears a side when the uid sent matches its owner, so nobody can free
             // someone else's side.
-            if (!_nview.IsOwner() || side < 0 || side >= 2 || Owner(side) != uid) return;
+            if (!_nview.IsOwner() || side < 0 || side >= Sides.Count || Owner(side) != uid) return;
             ZDO zdo = _nview.GetZDO();
             zdo.Set(side == 1 ? Keys.Owner2 : ZDOVars.s_owner, 0L);
             zdo.Set(side == 1 ? Keys.OwnerName2 : ZDOVars.s_ownerName, "");
@@ -278,12 +278,13 @@ namespace DoubleBeds.Gameplay
 
         // ---------------------------------------------------------- interaction
 
-        /// <summary>Nearest player currently lying in this side, so two owners can both sleep.</summary>
+        /// <summary>Who lies in this side: a sleeper set by another mod, else the first player in bed
+        /// near its lie point; null for none.</summary>
         public Character Occupied(int side)
         {
             // A sleeper set by another mod (a thrall, say) holds the side until cleared or destroyed.
-            Character set = _sleeper[Mathf.Clamp(side, 0, 1)];
-            if (set != null) return set;
+            Character sleeper = _sleeper[Mathf.Clamp(side, 0, 1)];
+            if (sleeper != null) return sleeper;
             Transform point = LiePoint(side);
             if (point == null) return null;
             foreach (Player p in Player.GetAllPlayers())
@@ -291,13 +292,13 @@ namespace DoubleBeds.Gameplay
                 if (p == null || !p.InBed()) continue;
                 // Anyone in bed within 0.45 of the lie point counts, whichever bed they are
                 // attached to.
-                if (Vector3.Distance(p.transform.position, point.position) < 0.45f) return p;
+                if (Vector3.Distance(p.transform.position, point.position) < Tuning.OccupiedRadius) return p;
             }
             return null;
         }
 
         internal void SetSleeper(int side, Character c) { _sleeper[Mathf.Clamp(side, 0, 1)] = c; }
-        private readonly Character[] _sleeper = new Character[2];
+        private readonly Character[] _sleeper = new Character[Sides.Count];
 
         /// <summary>A player's name, another character's in the selected language, "" for none.</summary>
         public static string NameOf(Character c)
@@ -322,7 +323,7 @@ namespace DoubleBeds.Gameplay
             // is one of the two lie transforms, not some other child.
             DoubleBed bed = point.GetComponentInParent<DoubleBed>();
             if (bed == null) return null;
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < Sides.Count; i++)
                 if (bed._lie[i] == point) side = i;
             return side < 0 ? null : bed;
         }
@@ -355,10 +356,10 @@ namespace DoubleBeds.Gameplay
             Vector3 local = transform.InverseTransformPoint(aimed);
             // Stacked beds split at the height halfway between the two lies, side-by-side ones at
             // local height 0.
-            float lower = Kind != null && Kind.Stacked
+            float split = Kind != null && Kind.Stacked
                 ? (transform.InverseTransformPoint(LiePoint(0).position).y
                    + transform.InverseTransformPoint(LiePoint(1).position).y) * 0.5f : 0f;
-            return Sides.Aimed(Kind != null && Kind.Stacked, local.x, local.y, lower);
+            return Sides.Aimed(Kind != null && Kind.Stacked, local.x, local.y, split);
         }
 
         public string HoverName()

@@ -22,7 +22,7 @@ namespace DoubleBeds.Gameplay
         public static int Color { get { return ColorFor(SelectedKind()); } }
         public static int ColorFor(BedKind kind)
         {
-            if (kind == null) return 2;
+            if (kind == null) return Palette.Default;
             int value;
             return ByKind.TryGetValue(kind.Prefab, out value) ? value : kind.DefaultColor;
         }
@@ -66,7 +66,8 @@ namespace DoubleBeds.Gameplay
             // memory.
             ByKind[kind.Prefab] = id;
 
-            // The ghost already built its Look before this flipped, and nothing will spawn it again.
+            // The ghost painted its bundle before the colour changed and is not spawned again, so it is
+            // repainted here.
             Player p = Player.m_localPlayer;
             DoubleBed ghost = p != null && p.m_placementGhost != null
                 ? p.m_placementGhost.GetComponent<DoubleBed>() : null;

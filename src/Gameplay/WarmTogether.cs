@@ -29,7 +29,7 @@ namespace DoubleBeds.Gameplay
             // The other seat is 1 - seat: seat 0 gives 1, seat 1 gives 0. The identity check stops
             // a player who occupies both seats from counting as their own partner.
             var other = bed.Occupied(1 - seat);
-            return other != null && other != (Character)p ? (Character)other : null;
+            return other != null && other != p ? other : null;
         }
 
         public static int BonusFor(Player p, out string partner)
@@ -39,7 +39,7 @@ namespace DoubleBeds.Gameplay
             partner = DoubleBed.NameOf(other);
             // Returns 0 when there is no partner or the feature is switched off.
             if (other == null || !Cfg.WarmTogether.Value) return 0;
-            return DoubleBeds.Core.Tuning.Clamp(Cfg.WarmBonus.Value, 1, 3);
+            return DoubleBeds.Core.Tuning.Clamp(Cfg.WarmBonus.Value, 1, DoubleBeds.Core.Tuning.MaxWarmBonus);
         }
 
         /// <summary>Who you shared the last wake with (set alongside <see cref="LastBonus"/>).</summary>
