@@ -1000,7 +1000,7 @@ public class SelfTest : MonoBehaviour
             // sum of the waits.
             yield return new WaitForSecondsRealtime(t - waited);
             waited = t;
-            LieReportT($"vanilla t{t:0}", p, vanilla.transform);
+            PoseReport($"vanilla t{t:0}", p, vanilla.transform);
             yield return StartCoroutine(MainShot($"p_vanilla_{t:00}",
                 Look(spot + Vector3.up * 0.5f, bearing: 120f, dist: 3.2f, height: 1.4f)));
         }
@@ -1014,8 +1014,8 @@ public class SelfTest : MonoBehaviour
         twin.m_nview.GetZDO().Set(ZDOVars.s_wakeup, false);
         if (anim != null) anim.SetBool("wakeup", false);
         yield return new WaitForSecondsRealtime(6f);
-        LieReportT("plank me", p, plank.transform);
-        LieReportT("plank twin", twin, plank.transform);
+        PoseReport("plank me", p, plank.transform);
+        PoseReport("plank twin", twin, plank.transform);
         yield return StartCoroutine(MainShot("p_plank_two",
             Look(spot2 + Vector3.up * 0.5f, bearing: 160f, dist: 3.4f, height: 2.2f)));
         yield return StartCoroutine(MainShot("p_plank_side",
@@ -1023,7 +1023,7 @@ public class SelfTest : MonoBehaviour
         Flush();
     }
 
-    void LieReportT(string who, Player p, Transform bed)
+    void PoseReport(string who, Player p, Transform bed)
     {
         var anim = p.GetComponentInChildren<Animator>();
         var hips = anim != null ? anim.GetBoneTransform(HumanBodyBones.Hips) : null;
@@ -1185,7 +1185,7 @@ public class SelfTest : MonoBehaviour
         foreach (var light in go.GetComponentsInChildren<Light>(true))
             _report.Add($"  LIGHT {light.name} {light.type} range {light.range} int {light.intensity} col {light.color} shadows {light.shadows} pos {light.transform.localPosition}");
         foreach (var c in go.GetComponentsInChildren<Collider>(true))
-            _report.Add($"  COL {TPath(go.transform, c.transform)} {c.GetType().Name} {Bounds(c)} trigger {c.isTrigger} layer {LayerMask.LayerToName(c.gameObject.layer)} tag {c.tag}");
+            _report.Add($"  COL {TPath(go.transform, c.transform)} {c.GetType().Name} {DescribeCollider(c)} trigger {c.isTrigger} layer {LayerMask.LayerToName(c.gameObject.layer)} tag {c.tag}");
         foreach (var r in go.GetComponentsInChildren<Renderer>(true))
         {
             var mesh = r.GetComponent<MeshFilter>()?.sharedMesh ?? (r as SkinnedMeshRenderer)?.sharedMesh;
@@ -1196,7 +1196,7 @@ public class SelfTest : MonoBehaviour
                 // HashSet.Add is false for a texture already saved, so each texture name is
                 // written only once.
                 if (!textures || m.mainTexture == null || !savedTex.Add(m.mainTexture.name)) continue;
-                SavePng(m.mainTexture, Path.Combine(texDir, Safe(m.mainTexture.name) + ".png"));
+                SavePng(m.mainTexture, Path.Combine(texDir, SafeFileName(m.mainTexture.name) + ".png"));
             }
         }
     }
@@ -1205,7 +1205,7 @@ public class SelfTest : MonoBehaviour
     /// Anything but letters, digits, '_' and '-' becomes '_', which keeps texture names usable as
     /// file names.
     /// </summary>
-    static string Safe(string s) => new string(s.Select(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-' ? ch : '_').ToArray());
+    static string SafeFileName(string s) => new string(s.Select(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-' ? ch : '_').ToArray());
 
     static string TPath(Transform root, Transform t)
     {
@@ -1216,7 +1216,7 @@ public class SelfTest : MonoBehaviour
         return parts.Count == 0 ? "." : string.Join("/", parts);
     }
 
-    static string Bounds(Collider c)
+    static string DescribeCollider(Collider c)
     {
         if (c is BoxCollider b) return $"box c{b.center} s{b.size}";
         if (c is MeshCollider m) return $"mesh convex {m.convex} {m.sharedMesh?.bounds}";
@@ -1246,7 +1246,7 @@ public class SelfTest : MonoBehaviour
                 var e2 = m.HasProperty("_EmissionColor") ? m.GetColor("_EmissionColor").ToString() : "-";
                 mats[m.name] = $"ALLMAT {m.name} [{m.shader.name}] owner {go.name}/{r.name} tex {tex} col {(m.HasProperty("_Color") ? m.color.ToString() : "-")} emis {e2} kw[{string.Join(",", m.shaderKeywords)}]";
                 if (m.mainTexture != null && TexWanted.Any(w => m.name.Contains(w) || tex.Contains(w)) && savedTex.Add(tex))
-                    SavePng(m.mainTexture, Path.Combine(texDir, Safe(tex) + ".png"));
+                    SavePng(m.mainTexture, Path.Combine(texDir, SafeFileName(tex) + ".png"));
             }
         }
         foreach (var s in mats.Values.OrderBy(x => x)) _report.Add(s);

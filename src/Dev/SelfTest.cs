@@ -83,13 +83,13 @@ public class SelfTest : MonoBehaviour
     /// </summary>
     public static void TryStart(GameObject host)
     {
-        string dev = Environment.GetEnvironmentVariable("DOUBLEBEDS_SELFTEST");
-        if (string.IsNullOrEmpty(dev)) return;
+        string dir = Environment.GetEnvironmentVariable("DOUBLEBEDS_SELFTEST");
+        if (string.IsNullOrEmpty(dir)) return;
         // Keeps frames running while the window is unfocused, since every wait below is in real
         // time and the screenshots need rendered frames.
         Application.runInBackground = true;
         string[] args = Environment.GetCommandLineArgs();
-        bool forced = false;
+        bool saveDirSet = false;
         // The loop stops one short of the end so args[i + 1] always exists; each -savedir with a
         // value redirects the save path, so with several of them the last one is the path in
         // effect.
@@ -98,9 +98,9 @@ public class SelfTest : MonoBehaviour
             {
                 Directory.CreateDirectory(args[i + 1]);
                 Utils.SetSaveDataPath(args[i + 1]);
-                forced = true;
+                saveDirSet = true;
             }
-        if (!forced)
+        if (!saveDirSet)
         {
             // Never load the player's own characters and worlds in a test run.
             DoubleBedsPlugin.Log.LogError("Self test needs -savedir <scratch folder>; not starting it.");
@@ -108,7 +108,7 @@ public class SelfTest : MonoBehaviour
         }
         // AddComponent runs Awake at once but Start only before the component's first update, so
         // _out is already set when Start creates the folder.
-        host.AddComponent<SelfTest>()._out = dev;
+        host.AddComponent<SelfTest>()._out = dir;
     }
 
     /// <summary>
@@ -166,7 +166,8 @@ public class SelfTest : MonoBehaviour
 
         // The totals are appended last, after every step has had its chance to count.
         _report.Add($"RESULT pass {_pass} fail {_fail}");
-        // Unsubscribes from the log, then allows half a second of frames before Application.Quit.
+        // Writes the report, unsubscribes from the log, then allows half a second of frames before
+        // Application.Quit.
         Flush();
         Application.logMessageReceived -= OnLog;
         yield return new WaitForSecondsRealtime(0.5f);
@@ -391,15 +392,15 @@ public class SelfTest : MonoBehaviour
         // Blitting into a temporary ARGB32 render target lets even a texture that is not
         // CPU-readable be copied into a Texture2D; the previously active render target is put back
         // before the temporary one is released.
-        RenderTexture rpt = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32);
-        Graphics.Blit(tex, rpt);
+        RenderTexture rt = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32);
+        Graphics.Blit(tex, rt);
         RenderTexture prev = RenderTexture.active;
-        RenderTexture.active = rpt;
+        RenderTexture.active = rt;
         Texture2D copy = new Texture2D(tex.width, tex.height, TextureFormat.RGBA32, false);
         copy.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
         copy.Apply();
         RenderTexture.active = prev;
-        RenderTexture.ReleaseTemporary(rpt);
+        RenderTexture.ReleaseTemporary(rt);
         File.WriteAllBytes(path, EncodePng(copy));
         // Only the copy is destroyed; the source texture stays as it was.
         UnityEngine.Object.Destroy(copy);
@@ -460,7 +461,7 @@ public class SelfTest : MonoBehaviour
             // 4 seconds, so reports and photos land about 1, 3, 6 and 10 s after lying down, plus
             // the time each photo takes.
             yield return new WaitForSecondsRealtime(t == 1f ? 1f : t - (t == 3f ? 1f : t == 6f ? 3f : 6));
-            LieReportT($"vanilla t{t:0}", p, vanilla.transform);
+            PoseReport($"vanilla t{t:0}", p, vanilla.transform);
             // The t:00 format gives files p_vanilla_01, p_vanilla_03, p_vanilla_06 and
             // p_vanilla_10.
             yield return StartCoroutine(MainShot($"p_vanilla_{t:00}", Look(spot + Vector3.up * .5f, 120, 3.2f, 1.4f)));
@@ -478,8 +479,8 @@ public class SelfTest : MonoBehaviour
         twin.m_nview.GetZDO().Set(ZDOVars.s_wakeup, false);
         if (ta != null) ta.SetBool("wakeup", false);
         yield return new WaitForSecondsRealtime(6f);
-        LieReportT("plank me", p, plank.transform);
-        LieReportT("plank twin", twin, plank.transform);
+        PoseReport("plank me", p, plank.transform);
+        PoseReport("plank twin", twin, plank.transform);
         yield return StartCoroutine(MainShot("p_plank_two", Look(spot2 + Vector3.up * .5f, 160, 3.4f, 2.2f)));
         yield return StartCoroutine(MainShot("p_plank_side", Look(spot2 + Vector3.up * .5f, 90, 3.4f, 1.2f)));
         Flush();
@@ -490,7 +491,7 @@ public class SelfTest : MonoBehaviour
     /// same numbers mean the same place however the bed is turned; a missing animator or bone
     /// prints "-".
     /// </summary>
-    private void LieReportT(string who, Player p, Transform bed)
+    private void PoseReport(string who, Player p, Transform bed)
     {
         Animator a = p.GetComponentInChildren<Animator>();
         Transform hips = a != null ? a.GetBoneTransform(HumanBodyBones.Hips) : null;
@@ -631,7 +632,7 @@ public class SelfTest : MonoBehaviour
         foreach (Light l in go.GetComponentsInChildren<Light>(true))
             _report.Add($"  LIGHT {l.name} {l.type} range {l.range} int {l.intensity} col {l.color} shadows {l.shadows} pos {l.transform.localPosition}");
         foreach (Collider c in go.GetComponentsInChildren<Collider>(true))
-            _report.Add($"  COL {TPath(go.transform, c.transform)} {c.GetType().Name} {Bounds(c)} trigger {c.isTrigger} layer {LayerMask.LayerToName(c.gameObject.layer)} tag {c.tag}");
+            _report.Add($"  COL {TPath(go.transform, c.transform)} {c.GetType().Name} {DescribeCollider(c)} trigger {c.isTrigger} layer {LayerMask.LayerToName(c.gameObject.layer)} tag {c.tag}");
         foreach (Renderer r in go.GetComponentsInChildren<Renderer>(true))
         {
             var mesh = r.GetComponent<MeshFilter>()?.sharedMesh ?? (r as SkinnedMeshRenderer)?.sharedMesh;
@@ -642,8 +643,7 @@ public class SelfTest : MonoBehaviour
                 // HashSet.Add returns false for a name already saved, so each texture name is
                 // written once across all pieces dumped in this run.
                 if (!textures || m.mainTexture == null || !savedTex.Add(m.mainTexture.name)) continue;
-                // The string overload of Safe turns the texture name into a file name.
-                SavePng(m.mainTexture, Path.Combine(texDir, Safe(m.mainTexture.name) + ".png"));
+                SavePng(m.mainTexture, Path.Combine(texDir, SafeFileName(m.mainTexture.name) + ".png"));
             }
         }
     }
@@ -652,7 +652,7 @@ public class SelfTest : MonoBehaviour
     /// Keeps letters, digits, '_' and '-' and turns every other character into '_'. Example: "wood
     /// (1).tex" becomes "wood__1__tex".
     /// </summary>
-    private static string Safe(string s) =>
+    private static string SafeFileName(string s) =>
         new string(s.Select(ch => char.IsLetterOrDigit(ch) || ch == '_' || ch == '-' ? ch : '_').ToArray());
 
     /// <summary>
@@ -672,7 +672,7 @@ public class SelfTest : MonoBehaviour
     /// Describes a collider by its shape in local terms; any other collider type falls back to its
     /// world-space bounds.
     /// </summary>
-    private static string Bounds(Collider c)
+    private static string DescribeCollider(Collider c)
     {
         if (c is BoxCollider b) return $"box c{b.center} s{b.size}";
         if (c is MeshCollider m) return $"mesh convex {m.convex} {m.sharedMesh?.bounds}";
@@ -707,7 +707,7 @@ public class SelfTest : MonoBehaviour
                 // Texture export depends on the name match and on the set, whose Add fails for a
                 // texture name already exported.
                 if (m.mainTexture != null && TexWanted.Any(w => m.name.Contains(w) || tex.Contains(w)) && saved.Add(tex))
-                    SavePng(m.mainTexture, Path.Combine(texDir, Safe(tex) + ".png"));
+                    SavePng(m.mainTexture, Path.Combine(texDir, SafeFileName(tex) + ".png"));
             }
         }
         // Lines go out sorted alphabetically, not in scan order.
@@ -786,9 +786,9 @@ public class SelfTest : MonoBehaviour
         // The two halves are read in the bed's own frame at a 67.5° turn, which is not a multiple
         // of 90: half 0 must be more than 0.3 m towards local −x and half 1 more than 0.3 m
         // towards +x.
-        Vector3 own = turned.transform.InverseTransformPoint(turned.SpawnPoint(0));
-        Vector3 other = turned.transform.InverseTransformPoint(turned.SpawnPoint(1));
-        Check("a turned bed keeps its halves left and right", own.x < -0.3f && other.x > 0.3f, $"{own} {other}");
+        Vector3 half0 = turned.transform.InverseTransformPoint(turned.SpawnPoint(0));
+        Vector3 half1 = turned.transform.InverseTransformPoint(turned.SpawnPoint(1));
+        Check("a turned bed keeps its halves left and right", half0.x < -0.3f && half1.x > 0.3f, $"{half0} {half1}");
         List<Transform> snaps2 = new();
         turned.GetComponent<Piece>().GetSnapPoints(snaps2);
         // Every snap point must sit at local height 0 within 1 cm, and exactly four must lie at
@@ -967,7 +967,6 @@ public class SelfTest : MonoBehaviour
         // starting 4.5 s after attaching.
         DoubleBed plank = _beds[BedKind.Plank];
         p.AttachStart(plank.LiePoint(0), plank.gameObject, true, true, false, "attach_bed", new Vector3(0, .5f, 0), null);
-        GameCamera gc = GameCamera.instance;
         Camera cam = Utils.GetMainCamera();
         yield return new WaitForSecondsRealtime(4.5f);
         List<Vector3> camPos = new();
@@ -1068,7 +1067,7 @@ public class SelfTest : MonoBehaviour
             // on terrain, not on foundations.
             Vector3 at = _room + new Vector3((4.5f + j) * 5f, 0f, 0f);
             at.y = ZoneSystem.instance.GetGroundHeight(at) + 0.02f;
-            GameObject go = UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(j == 0 ? "bed" : "piece_bed02"), at, Quaternion.identity);
+            UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(j == 0 ? "bed" : "piece_bed02"), at, Quaternion.identity);
         }
 
         string[] line = { "woodwall", "darkwood_beam", "Piece_grausten_floor_2x2", "blackmarble_2x2x1" };
@@ -1182,12 +1181,12 @@ public class SelfTest : MonoBehaviour
                 }
 
         // The mesh layout of three game prefabs is reported for reference.
-        foreach (string hard in new[] { "wood_dragon1", "piece_dvergr_lantern", "rug_straw" })
+        foreach (string prefab in new[] { "wood_dragon1", "piece_dvergr_lantern", "rug_straw" })
         {
-            GameObject g = ZNetScene.instance.GetPrefab(hard);
-            if (g == null) { _report.Add($"MESH {hard} missing"); continue; }
+            GameObject g = ZNetScene.instance.GetPrefab(prefab);
+            if (g == null) { _report.Add($"MESH {prefab} missing"); continue; }
             foreach (MeshFilter mf in g.GetComponentsInChildren<MeshFilter>(true))
-                _report.Add($"MESH {hard}/{mf.name} bounds {mf.sharedMesh?.bounds} lpos {g.transform.InverseTransformPoint(mf.transform.position)} lrot {mf.transform.rotation.eulerAngles} lscale {mf.transform.lossyScale}");
+                _report.Add($"MESH {prefab}/{mf.name} bounds {mf.sharedMesh?.bounds} lpos {g.transform.InverseTransformPoint(mf.transform.position)} lrot {mf.transform.rotation.eulerAngles} lscale {mf.transform.lossyScale}");
         }
     }
 
@@ -1559,11 +1558,11 @@ public class SelfTest : MonoBehaviour
         yield return new WaitForSecondsRealtime(1f); // let the station announce itself
         p.AddKnownStation(bench.GetComponent<CraftingStation>());
         p.UpdateAvailablePiecesList();
-        Piece pickMe = ZNetScene.instance.GetPrefab(BedKind.Canopy.Prefab).GetComponent<Piece>();
+        Piece canopy = ZNetScene.instance.GetPrefab(BedKind.Canopy.Prefab).GetComponent<Piece>();
         // GetPieceIndex finds the canopy's category and slot, which are then selected as a player
         // would select them.
-        bool selected = p.m_buildPieces != null && p.m_buildPieces.GetPieceIndex(pickMe, out Vector2Int idx, out Piece.PieceCategory cat);
-        if (selected) { p.m_buildPieces.GetPieceIndex(pickMe, out idx, out cat); p.SetBuildCategory(cat); p.SetSelectedPiece(idx); }
+        bool selected = p.m_buildPieces != null && p.m_buildPieces.GetPieceIndex(canopy, out Vector2Int idx, out Piece.PieceCategory cat);
+        if (selected) { p.m_buildPieces.GetPieceIndex(canopy, out idx, out cat); p.SetBuildCategory(cat); p.SetSelectedPiece(idx); }
         yield return new WaitForSecondsRealtime(1f);
         Check("bed selected in the hammer", selected && Selection.Active(out _), $"selected {selected} place mode {p.InPlaceMode()}");
         // PaletteHud.Shown holds the strip's text and also serves as the detail.
