@@ -7,12 +7,9 @@
 using System.IO;
 using BepInEx;
 using BepInEx.Logging;
-using DoubleBeds.Visual;
 using HarmonyLib;
-using Jotunn.Configs;
 using Jotunn.Managers;
 using Jotunn.Utils;
-using UnityEngine;
 
 namespace DoubleBeds
 {

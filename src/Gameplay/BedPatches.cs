@@ -1,4 +1,3 @@
-using DoubleBeds.Gameplay;
 using DoubleBeds.UI;
 using HarmonyLib;
 using UnityEngine;

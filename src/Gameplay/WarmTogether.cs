@@ -5,7 +5,6 @@
  * shows the message and raises the woke-together event.
  */
 using HarmonyLib;
-using UnityEngine;
 
 namespace DoubleBeds.Gameplay
 {

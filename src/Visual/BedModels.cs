@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using DoubleBeds.Gameplay;
-using HarmonyLib;
 using Jotunn.Managers;
 using UnityEngine;
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using DoubleBeds.Core;
-using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;

@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using DoubleBeds.Core;
